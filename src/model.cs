@@ -298,6 +298,8 @@ namespace Model
       time_norm = 62 * 1000;
 
       timer1.Reset();
+      cooling_timer.Reset();
+      last_time = 0;
       P = 0.01f;
       speed = angle = 0;
       time.set_time(0, 0, 0);
@@ -328,7 +330,7 @@ namespace Model
       models[5 + num_capillar].set_coord(0, 0, 20);
       if (!start_f) num_capillar = num;
       models[5 + num_capillar].set_coord(0, 0, 0);
-      switch (num)
+      switch (num_capillar)
       {
         case 1:
           // Tau grows with l and falls with radius to the fourth power. Doubling the radius
@@ -571,11 +573,13 @@ namespace Model
     {
       // The five digits are tens, ones, tenths, hundredths and thousandths. For example, 12.345
       // gives 1, 2, 3, 4, 5. Each digit indexes models, so P must stay below 100.
-      int s0 = (int)((double)P / 10.0);
-      int s1 = (int)(P - s0 * 10);
-      int s2 = (int)((P - s0 * 10 - s1 / 1.0) * 10.0);
-      int s3 = (int)(P * 1000 - s0 * 10000 - s1 * 1000 - s2 * 100) / 10;
-      int s4 = (int)(P * 1000 - s0 * 10000 - s1 * 1000 - s2 * 100 - s3 * 10);
+      // All five come from one count of thousandths, so rounding cannot push a digit to 10.
+      int n = (int)(P * 1000);
+      int s0 = n / 10000;
+      int s1 = n / 1000 % 10;
+      int s2 = n / 100 % 10;
+      int s3 = n / 10 % 10;
+      int s4 = n % 10;
 
       Gl.glPushMatrix();
       Gl.glColor4f(0, 1, 0, 0.99f);
