@@ -17,17 +17,14 @@ namespace Model.Tests
     public static void prepare()
     {
       Environment.CurrentDirectory = AppDomain.CurrentDomain.BaseDirectory;
-      lock (typeof(Bench))
+      if (!glut_ready)
       {
-        if (!glut_ready)
-        {
-          Glut.glutInit();
-          Glut.glutInitDisplayMode(Glut.GLUT_RGBA | Glut.GLUT_DOUBLE | Glut.GLUT_DEPTH);
-          Glut.glutInitWindowSize(100, 100);
-          glut_ready = true;
-        }
-        if (window == 0) window = Glut.glutCreateWindow("tests");
+        Glut.glutInit();
+        Glut.glutInitDisplayMode(Glut.GLUT_RGBA | Glut.GLUT_DOUBLE | Glut.GLUT_DEPTH);
+        Glut.glutInitWindowSize(100, 100);
+        glut_ready = true;
       }
+      if (window == 0) window = Glut.glutCreateWindow("tests");
     }
   }
 }

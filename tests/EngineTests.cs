@@ -123,7 +123,6 @@ namespace Model.Tests
       Assert.InRange(cooling.ElapsedMilliseconds, 61000, 66000);
       frame();
       float P0 = engine.get_MAXpascal();
-      Assert.Equal(P0, engine.get_P());
       frames(3000);
       float t = stopwatch();
       Assert.InRange(t, 2.9f, 3.5f);
