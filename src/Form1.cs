@@ -12,7 +12,6 @@ namespace Model
     private SimpleOpenGlControl view = new SimpleOpenGlControl();
     private Timer timer = new Timer();
     private Engine engine = new Engine();
-    private bool paused = false;
 
     public Form1()
     {
@@ -75,8 +74,7 @@ namespace Model
         case Keys.Y: engine.stop_timer(); break;
         case Keys.P:
           // draw() restarts the flap and cooling stopwatches, so it must not run while paused.
-          paused = !paused;
-          if (paused) { engine.pause(); timer.Stop(); }
+          if (timer.Enabled) { engine.pause(); timer.Stop(); }
           else { engine.unpause(); timer.Start(); }
           break;
       }
