@@ -606,7 +606,7 @@ namespace Model
     {
       InitializeComponent();
       Timer t;
-      t = new Timer();
+      t = new Timer(this.components);
       // The splash closes by itself after 10 s.
       t.Interval = 10000;
       t.Start();
