@@ -128,7 +128,7 @@ namespace Model
     public void draw()
     {
       // The vessel becomes fully opaque at P = 15. At P = 7.5 its alpha is 0.5.
-      models[1].set_color(1, 1, 1, (float)((double)P / 15.0));
+      models[1].set_color(1, 1, 1, P / 15);
 
       if (timer1.IsRunning)
       {
@@ -162,7 +162,7 @@ namespace Model
       if (filled && time_norm > 0)
       {
         if (!cooling_timer.IsRunning) cooling_timer.Start();
-        long d = (cooling_timer.ElapsedMilliseconds - last_time);
+        long d = cooling_timer.ElapsedMilliseconds - last_time;
         // For the first 2 s of the 62 s countdown the pressure does not drop.
         if (time_norm <= 60 * 1000)
         {
@@ -184,9 +184,7 @@ namespace Model
       {
         if (MAXpascal == 0) MAXpascal = P;
 
-        Random rnd = new Random();
         models[4].set_rot(0, 0, 180);
-        if (MAXpascal == 0) MAXpascal = P;
         if (flap_timer.IsRunning == false) flap_timer.Start();
         // The pressure decays exponentially from the value at opening, with Tau in seconds. With
         // Tau = 20, P is about 0.37 of MAXpascal after 20 s. set_P ignores values below 0.005, so
