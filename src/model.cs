@@ -603,8 +603,7 @@ namespace Model
     public Form2()
     {
       InitializeComponent();
-      Timer t;
-      t = new Timer(this.components);
+      Timer t = new Timer(this.components);
       // The splash closes by itself after 10 s.
       t.Interval = 10000;
       t.Start();
@@ -616,8 +615,7 @@ namespace Model
       timer.Tick += (object sender, EventArgs e) =>
       {
         // The form reaches full opacity after 200 ticks.
-        double o = this.Opacity + 0.005;
-        this.Opacity = o;
+        this.Opacity += 0.005;
         if (this.Opacity == 1 && this.Enabled)
         {
           timer.Stop();
