@@ -1,4 +1,6 @@
 using System;
+using System.Runtime.InteropServices;
+using System.Threading;
 using Tao.FreeGlut;
 using Xunit;
 
@@ -13,10 +15,26 @@ namespace Model.Tests
   {
     private static bool glut_ready = false;
     [ThreadStatic] private static int window;
+    private static IntPtr display = IntPtr.Zero;
+
+    [DllImport("libX11.so.6")]
+    private static extern IntPtr XOpenDisplay(IntPtr name);
+
+    // WinForms opens the display once and fails for good if the X server does not answer yet, so
+    // wait for it (up to 10 s) and hold a connection open for the whole run.
+    public static void wait_for_display()
+    {
+      for (int tries = 0; display == IntPtr.Zero && tries < 100; tries++)
+      {
+        display = XOpenDisplay(IntPtr.Zero);
+        if (display == IntPtr.Zero) Thread.Sleep(100);
+      }
+    }
 
     public static void prepare()
     {
       Environment.CurrentDirectory = AppDomain.CurrentDomain.BaseDirectory;
+      wait_for_display();
       if (!glut_ready)
       {
         Glut.glutInit();

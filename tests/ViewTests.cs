@@ -10,6 +10,11 @@ namespace Model.Tests
 {
   public class ViewTests
   {
+    public ViewTests()
+    {
+      Bench.wait_for_display();
+    }
+
     // Keys reach the forms' KeyDown handlers as WinForms raises them.
     class Splash : Form2
     {
